@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace InstallerUI.XamlResources.Pages.SimpleInstallation
+{
+    /// <summary>
+    /// Interaction logic for SelectHMD.xaml
+    /// </summary>
+    public partial class SelectHMD : Page
+    {
+        public SelectHMD(MainWindow window)
+        {
+            InitializeComponent();
+            mainWindow = window;
+        }
+
+        private void BackBtn_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(WelcomePage));
+        }
+
+        private void NextBtn_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(ServerOptionsPage));
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace InstallerUI.XamlResources.Pages.SimpleInstallation
+{
+    /// <summary>
+    /// Interaction logic for ServerOptionsPage.xaml
+    /// </summary>
+    public partial class ServerOptionsPage : Page
+    {
+        public ServerOptionsPage(MainWindow window)
+        {
+            InitializeComponent();
+            mainWindow = window;
+        }
+
+        private void YesButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.IsServerPC = true;
+            mainWindow.GoToPage(typeof(SoftConfirmation));
+        }
+
+        private void ClientButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.IsServerPC = false;
+            mainWindow.GoToPage(typeof(SoftConfirmation));
+        }
+    }
+}

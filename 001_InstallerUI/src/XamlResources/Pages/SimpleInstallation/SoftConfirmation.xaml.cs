@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using Updater;
+
+namespace InstallerUI.XamlResources.Pages.SimpleInstallation
+{
+    /// <summary>
+    /// Interaction logic for SoftConfirmation.xaml
+    /// </summary>
+    public partial class SoftConfirmation : Page
+    {
+        public SoftConfirmation(MainWindow window)
+        {
+            InitializeComponent();
+            mainWindow = window;
+            DataContext = mainWindow;
+        }
+
+        private void BackBtn_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(LCSSettings));
+        }
+
+        private void NextBtn_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(ToolsConfirmation));
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace InstallerUI.XamlResources.Pages.SimpleInstallation
+{
+    /// <summary>
+    /// Interaction logic for SysConfirmation.xaml
+    /// </summary>
+    public partial class SysConfirmation : Page
+    {
+        public SysConfirmation(MainWindow window)
+        {
+            InitializeComponent();
+            mainWindow = window;
+            DataContext = mainWindow;
+        }
+
+        private void BackBtn_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(LCSSettings));
+        }
+
+        private void NextBtn_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(ToolsConfirmation));
+        }
+    }
+}

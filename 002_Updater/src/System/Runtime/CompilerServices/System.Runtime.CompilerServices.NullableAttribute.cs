@@ -1,0 +1,18 @@
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
+    internal sealed class NullableAttribute : Attribute
+    {
+        public readonly byte[] NullableFlags;
+
+        public NullableAttribute(byte flag)
+        {
+            NullableFlags = new[] { flag };
+        }
+
+        public NullableAttribute(byte[] flags)
+        {
+            NullableFlags = flags;
+        }
+    }
+}
