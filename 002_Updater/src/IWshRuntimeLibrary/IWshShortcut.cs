@@ -18,24 +18,24 @@ namespace IWshRuntimeLibrary
         [DispId(1000)]
         string Arguments { [MethodImpl(MethodImplOptions.InternalCall), DispId(1000), TypeLibFunc(1)][return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(1000), TypeLibFunc(1)] set; }
 
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void _VtblGap1_7();
+
         [DispId(1005)]
         string TargetPath { [MethodImpl(MethodImplOptions.InternalCall), DispId(1005), TypeLibFunc(1)][return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(1005), TypeLibFunc(1)] set; }
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void _VtblGap2_2();
 
         [DispId(1007)]
         string WorkingDirectory { [MethodImpl(MethodImplOptions.InternalCall), DispId(1007), TypeLibFunc(1)][return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(1007), TypeLibFunc(1)] set; }
 
         [MethodImpl(MethodImplOptions.InternalCall)]
+        void _VtblGap3_1();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
         [TypeLibFunc(65)]
         [DispId(2001)]
         void Save();
-
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        void _VtblGap1_7();
-
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        void _VtblGap2_2();
-
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        void _VtblGap3_1();
     }
 }
