@@ -14,6 +14,8 @@ namespace Tests
     /// </summary>
     public sealed class UpdaterFixture : IDisposable
     {
+        private readonly string _currentDirectory = Environment.CurrentDirectory;
+
         public UpdaterFixture()
         {
             Server = new FileServer();
@@ -57,6 +59,7 @@ namespace Tests
 
         public void Dispose()
         {
+            Environment.CurrentDirectory = _currentDirectory;
             Server.Dispose();
             Directory.Delete(Root, true);
         }

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using Updater;
 using InstallerUI.XamlResources.Windows;
 using InstallerUI.XamlResources.Pages;
-using Updater2._0.XamlResources.Pages;
 using Serilog;
 using InstallerUI.XamlResources.Pages.SimpleInstallation;
 

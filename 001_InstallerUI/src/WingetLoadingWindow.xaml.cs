@@ -14,10 +14,10 @@ namespace InstallerUI
     public partial class WingetLoadingWindow : Page
     {
         private MainWindow _main { get; set; }
-        private Installer _installer { get; set; }
+        private TalmetiaInstaller.Installer _installer { get; set; }
         private bool _installEnded;
 
-        public WingetLoadingWindow(Installer installer, MainWindow main)
+        public WingetLoadingWindow(TalmetiaInstaller.Installer installer, MainWindow main)
         {
             InitializeComponent();
 

@@ -9,10 +9,5 @@ namespace InstallerUI.XamlResources.Pages
     /// </summary>
     public partial class SettingsPage : Page
     {
-        public SettingsPage(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-        }
     }
 }

@@ -25,6 +25,7 @@ namespace InstallerUI.XamlResources.Windows
 
         private void GoToAdvanced(object sender, RoutedEventArgs e)
         {
+            _main.GoToPage(typeof(AdvancedInstallation));
         }
 
         private void GoToSettings_MouseLeftButtonDown(object sender, RoutedEventArgs e)

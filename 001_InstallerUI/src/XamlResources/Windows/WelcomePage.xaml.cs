@@ -1,3 +1,4 @@
+using InstallerUI.XamlResources.Pages.SimpleInstallation;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -8,14 +9,21 @@ namespace InstallerUI.XamlResources.Windows
     /// </summary>
     public partial class WelcomePage : Page
     {
-        public WelcomePage(MainWindow window)
-        {
-            InitializeComponent();
-        }
+        private MainWindow mainWindow => _main;
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             _ = new InstallerUI.MainWindow();
+        }
+
+        private void StartButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.GoToPage(typeof(LCSSettings));
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            mainWindow.Close();
         }
     }
 }

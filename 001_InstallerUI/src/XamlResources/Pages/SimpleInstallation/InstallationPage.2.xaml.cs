@@ -1,5 +1,4 @@
 using TalmetiaInstaller.Interfaces;
-using InstallerUI.XamlResources.Pages.SimpleInstallation.AdvancedInstallMenus;
 using System;
 using System.Collections.Generic;
 using System.Linq;

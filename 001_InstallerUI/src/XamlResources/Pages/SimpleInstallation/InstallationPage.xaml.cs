@@ -8,14 +8,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class InstallationPage : Page
     {
-        public InstallationPage(MainWindow window)
-        {
-            InitializeComponent();
-
-            mainWindow = window;
-
-            DataContext = mainWindow;
-        }
+        private MainWindow mainWindow => _main;
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {

@@ -62,11 +62,11 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
             if (_main.IsServerPC)
             {
                 _main.Installer.SetSetup(_main.Installer.SoftwarePresets.FirstOrDefault(s => s.Value == "Server PC").Key);
-                _main.GoToPage(typeof(AdvancedInstallMenus.ServerOptionsPage));
+                _main.GoToPage(typeof(ServerOptionsPage));
             }
             else
             {
-                _main.GoToPage(typeof(AdvancedInstallMenus.VRHMD.SelectHMD));
+                _main.GoToPage(typeof(SelectHMD));
             }
         }
 

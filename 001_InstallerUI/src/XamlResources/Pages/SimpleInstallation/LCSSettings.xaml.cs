@@ -1,4 +1,5 @@
 using System.Net.Http;
+using InstallerUI.XamlResources.Windows;
 using System.Windows;
 using System.Windows.Controls;
 using Updater;
@@ -10,11 +11,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class LCSSettings : Page
     {
-        public LCSSettings(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-        }
+        private MainWindow mainWindow => _main;
 
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {

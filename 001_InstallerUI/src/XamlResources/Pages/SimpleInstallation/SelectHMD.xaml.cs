@@ -1,3 +1,4 @@
+using InstallerUI.XamlResources.Windows;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -8,11 +9,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class SelectHMD : Page
     {
-        public SelectHMD(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-        }
+        private MainWindow mainWindow => _main;
 
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {

@@ -8,11 +8,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class ServerOptionsPage : Page
     {
-        public ServerOptionsPage(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-        }
+        private MainWindow mainWindow => _main;
 
         private void YesButton_Click(object sender, RoutedEventArgs e)
         {

@@ -9,12 +9,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class SoftConfirmation : Page
     {
-        public SoftConfirmation(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-            DataContext = mainWindow;
-        }
+        private MainWindow mainWindow => _main;
 
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {

@@ -8,12 +8,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class SysConfirmation : Page
     {
-        public SysConfirmation(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-            DataContext = mainWindow;
-        }
+        private MainWindow mainWindow => _main;
 
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {

@@ -8,12 +8,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class ToolsConfirmation : Page
     {
-        public ToolsConfirmation(MainWindow window)
-        {
-            InitializeComponent();
-            mainWindow = window;
-            DataContext = mainWindow;
-        }
+        private MainWindow mainWindow => _main;
 
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {
