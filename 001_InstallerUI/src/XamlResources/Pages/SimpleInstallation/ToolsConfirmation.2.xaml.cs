@@ -21,6 +21,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
 		{
 			_main = main;
 			InitializeComponent();
+			this.Loaded += OnLoaded;
 			this.SoftwareList.ItemsSource = this.GetOtherSoftList();
 		}
 
