@@ -107,6 +107,17 @@ namespace Tests
             Assert.Equal(2, Recorded("netsh.log").Length);
             Assert.All(_installer.SoftwareList.Where(s => s.ToDo), s => Assert.Equal(ExecutionResult.Error, s.Status));
             Assert.Empty(Recorded("winget.log"));
+
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _state);
+            try
+            {
+                Assert.False(_installer.CheckPMs());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         [Fact]
