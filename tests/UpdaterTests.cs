@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// A resource server with two versions of each LCS part, and Updater's settings pointing at it and at a temporary folder.
+    /// A resource server with three versions of each LCS part, and Updater's settings pointing at it and at a temporary folder.
     /// </summary>
     public sealed class UpdaterFixture : IDisposable
     {
@@ -25,7 +25,7 @@ namespace Tests
             {
                 string dir = Directory.CreateDirectory(Path.Combine(Server.Root, folder)).FullName;
                 File.WriteAllText(Path.Combine(dir, "notes.txt"), "not a version");
-                foreach (var version in new[] { "1.0.0.0", "2.0.0.0" })
+                foreach (var version in new[] { "1.0.0.0", "2.0.0.0", "10.0.0.0" })
                 {
                     using var zip = ZipFile.Open(Path.Combine(dir, version + ".zip"), ZipArchiveMode.Create);
                     zip.CreateEntryFromFile(exe, softName + ".exe");
@@ -87,11 +87,11 @@ namespace Tests
 
             var agents = updater.GetAgentsVersions();
 
-            Assert.Equal(new[] { "1.0.0.0.zip", "2.0.0.0.zip" }, agents.Select(v => v.Version));
+            Assert.Equal(new[] { "1.0.0.0.zip", "10.0.0.0.zip", "2.0.0.0.zip" }, agents.Select(v => v.Version));
             Assert.All(agents, v => Assert.Equal(SoftType.Agent, v.SoftName));
-            Assert.Equal(new[] { true, false }, agents.Select(v => v.IsInstalled));
-            Assert.Equal(new[] { "1.0.0.0.zip", "2.0.0.0.zip" }, updater.GetCSVersions().Select(v => v.Version));
-            Assert.Equal(new[] { "1.0.0.0.zip", "2.0.0.0.zip" }, updater.GetLauncherVersions().Select(v => v.Version));
+            Assert.Equal(new[] { true, false, false }, agents.Select(v => v.IsInstalled));
+            Assert.Equal(new[] { "1.0.0.0.zip", "10.0.0.0.zip", "2.0.0.0.zip" }, updater.GetCSVersions().Select(v => v.Version));
+            Assert.Equal(new[] { "1.0.0.0.zip", "10.0.0.0.zip", "2.0.0.0.zip" }, updater.GetLauncherVersions().Select(v => v.Version));
 
             updater.AgentRecourcePath = _fixture.Server.Url + "Missing/";
             Assert.Empty(updater.GetAgentsVersions());
@@ -110,6 +110,10 @@ namespace Tests
             var appSettings = JObject.Parse(File.ReadAllText(Path.Combine(folder, "appsettings.json")));
             Assert.Equal("lcs-server.local", (string)appSettings["ServerAgentAddress"]);
             Assert.Equal(5000, (int)appSettings["Port"]);
+
+            Assert.Equal(DownloadResult.Done, updater.DownloadVersion(new DownloadInfo { SoftName = SoftType.ControlService, Version = "10.0.0.0.zip" }));
+            appSettings = JObject.Parse(File.ReadAllText(Path.Combine(updater.PathToInstallCS, "10.0.0.0", "appsettings.json")));
+            Assert.Equal("lcs-server.local", (string)appSettings["ServerAgentAddress"]);
         }
 
         [Fact]

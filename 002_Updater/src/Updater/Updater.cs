@@ -392,7 +392,7 @@ namespace Updater
 
         string GetLatestVersionPath(string exeName)
         {
-            return GetInstalledVersions(exeName).OrderBy((x) => x).LastOrDefault();
+            return GetInstalledVersions(exeName).OrderBy((x) => new Version(Path.GetFileName(x))).LastOrDefault();
         }
 
         bool SetServerAgentAddres(string appSettingsFolder, string addr)
