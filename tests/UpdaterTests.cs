@@ -131,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AVersionTheServerLacksIsAnError()
+        public void AVersionThatCannotBeDownloadedOrUnpackedIsAnError()
         {
             var updater = new Updater.Updater();
 
@@ -139,6 +139,14 @@ namespace Tests
 
             Assert.Equal(DownloadResult.Error, result);
             Assert.False(Directory.Exists(Path.Combine(updater.PathToInstallAgent, "3.0.0.0")));
+
+            string corrupt = Directory.CreateDirectory(Path.Combine(_fixture.Server.Root, "Corrupt")).FullName;
+            File.WriteAllText(Path.Combine(corrupt, "4.0.0.0.zip"), "not a zip");
+            updater.AgentRecourcePath = _fixture.Server.Url + "Corrupt/";
+            Assert.Equal(DownloadResult.Error, updater.DownloadVersion(new DownloadInfo { SoftName = SoftType.Agent, Version = "4.0.0.0.zip" }));
+
+            updater.PathToDownload = Path.Combine(_fixture.Root, "removed");
+            Assert.Equal(DownloadResult.Error, updater.DownloadVersion(new DownloadInfo { SoftName = SoftType.Agent, Version = "4.0.0.0.zip" }));
         }
 
         [Fact]

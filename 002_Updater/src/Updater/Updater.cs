@@ -220,11 +220,11 @@ namespace Updater
                 }
                 return DownloadResult.Unknown;
             }
-            catch (HttpRequestException hre)
+            catch (Exception e)
             {
                 Log.Information(uriImage.ToString());
                 Log.Information("\nException Caught!");
-                Log.Error(hre.Message);
+                Log.Error(e.Message);
                 return DownloadResult.Error;
             }
         }
@@ -328,6 +328,7 @@ namespace Updater
             catch (Exception e)
             {
                 Log.Error(e, "Unzipping Error");
+                throw;
             }
         }
 
