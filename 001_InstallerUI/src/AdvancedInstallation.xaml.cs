@@ -85,9 +85,9 @@ namespace InstallerUI
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                Installer.AgentPort = int.Parse(AgPort.Text);
-                Installer.CSPort = int.Parse(CSPort.Text);
-                Installer.CSWebSocketPort = int.Parse(CSWSPort.Text);
+                if (int.TryParse(AgPort.Text, out int agentPort)) Installer.AgentPort = agentPort;
+                if (int.TryParse(CSPort.Text, out int csPort)) Installer.CSPort = csPort;
+                if (int.TryParse(CSWSPort.Text, out int csWebSocketPort)) Installer.CSWebSocketPort = csWebSocketPort;
                 Installer.DownloadPath = DownPath.Text;
                 Installer.Address = Address.Text;
                 Installer.ConnectionProtocol = Protocol.Text;
@@ -180,13 +180,21 @@ namespace InstallerUI
         private async void StartDeploy()
         {
             StartButtonEnable(false);
-            await Installer.DeploySystem();
-            DownloadLCS();
-            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            try
             {
-                TabInstallerControl.SelectedIndex = 4;
-            }));
-            ShowRestartMessage();
+                await Installer.DeploySystem();
+                DownloadLCS();
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    TabInstallerControl.SelectedIndex = 4;
+                }));
+                ShowRestartMessage();
+            }
+            catch (Exception exception)
+            {
+                log.Error(exception, "Deployment failed");
+                System.Windows.MessageBox.Show(exception.Message, "Deployment result", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             StartButtonEnable(true);
         }
 
@@ -247,8 +255,8 @@ namespace InstallerUI
                 var softSearch = Installer.SoftwareList.FirstOrDefault(s => s.Status == global::Installer.ExecutionResult.Started);
                 var sysSearch = Installer.SystemChangesList.FirstOrDefault(s => s.Status == global::Installer.ExecutionResult.Started);
 
-                var softIndex = SoftwareList.Items.IndexOf(softSearch);
-                var sysIndex = SystemChangesList.Items.IndexOf(sysSearch);
+                var softIndex = Application.Current.Dispatcher.Invoke(() => SoftwareList.Items.IndexOf(softSearch));
+                var sysIndex = Application.Current.Dispatcher.Invoke(() => SystemChangesList.Items.IndexOf(sysSearch));
 
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -303,9 +311,9 @@ namespace InstallerUI
                 var cs = (CSVersions.SelectedItem as DownloadInfo);
                 var lcs = (LauncherVersions.SelectedItem as DownloadInfo);
 
-                if ((bool)InstallAgentChBox.IsChecked && !ag.IsInstalled) InstallSelected(SoftType.Agent);
-                if ((bool)InstallCSChBox.IsChecked && !cs.IsInstalled) InstallSelected(SoftType.ControlService);
-                if ((bool)InstallLauncherChBox.IsChecked && !lcs.IsInstalled) InstallSelected(SoftType.LCSLauncher);
+                if ((bool)InstallAgentChBox.IsChecked && ag != null && !ag.IsInstalled) InstallSelected(SoftType.Agent);
+                if ((bool)InstallCSChBox.IsChecked && cs != null && !cs.IsInstalled) InstallSelected(SoftType.ControlService);
+                if ((bool)InstallLauncherChBox.IsChecked && lcs != null && !lcs.IsInstalled) InstallSelected(SoftType.LCSLauncher);
             });
         }
 
@@ -314,15 +322,17 @@ namespace InstallerUI
             Updater.IsCreateLauncherStartupShortcut = (bool)CreateStartupShortcutLauncher.IsChecked;
             Updater.InstallAgent = (bool)CreateAgentStartupShortcut.IsChecked;
             Updater.InstallCS = (bool)CreateStartupShortcutCS.IsChecked;
-            if (type == SoftType.Agent) Updater.DownloadVersion(AgentVersions.SelectedItem as DownloadInfo);
-            if (type == SoftType.ControlService) Updater.DownloadVersion(CSVersions.SelectedItem as DownloadInfo);
-            if (type == SoftType.LCSLauncher) Updater.DownloadVersion(LauncherVersions.SelectedItem as DownloadInfo);
+            string result = DownloadResult.Unknown;
+            if (type == SoftType.Agent) result = Updater.DownloadVersion(AgentVersions.SelectedItem as DownloadInfo);
+            if (type == SoftType.ControlService) result = Updater.DownloadVersion(CSVersions.SelectedItem as DownloadInfo);
+            if (type == SoftType.LCSLauncher) result = Updater.DownloadVersion(LauncherVersions.SelectedItem as DownloadInfo);
 
             int agIndex = AgentVersions.SelectedIndex;
             int csIndex = CSVersions.SelectedIndex;
             int lcsIndex = LauncherVersions.SelectedIndex;
 
             ReloadDownloads(agIndex, csIndex, lcsIndex);
+            if (result != DownloadResult.Done) throw new InvalidOperationException(type + " installation " + result);
         }
 
         private void ReloadDownloads(int agindex, int csindex, int lcsindex)

@@ -126,10 +126,19 @@ public partial class MainWindow : Window
 
     public async void StartDeploy()
     {
-        await Installer.DeploySystem();
-        await DownloadLCS();
-        OnDeployFinish?.Invoke(this, EventArgs.Empty);
-        ShowRestartMessage();
+        try
+        {
+            await Installer.DeploySystem();
+            await DownloadLCS();
+            OnDeployFinish?.Invoke(this, EventArgs.Empty);
+            ShowRestartMessage();
+        }
+        catch (Exception exception)
+        {
+            log.Error(exception, "Deployment failed");
+            OnDeployFinish?.Invoke(this, EventArgs.Empty);
+            MessageBox.Show(exception.Message, "Deployment result", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
     }
     private void ShowRestartMessage()
     {
@@ -143,16 +152,16 @@ public partial class MainWindow : Window
 
     public async Task DownloadLCS()
     {
-        if (AgentInstall)
+        if (AgentInstall && SelectedAgentVersion != null)
         {
             if (!SelectedAgentVersion.IsInstalled)
-                _ = InstallSelected(SoftType.Agent);
+                await InstallSelected(SoftType.Agent);
             else AgentInstallation.Status = ExecutionResult.Done;
         }
-        if (CSInstall && !SelectedCSVersion.IsInstalled)
-            _ = InstallSelected(SoftType.ControlService);
-        if (LauncherInstall && !SelectedLauncherVersion.IsInstalled)
-            _ = InstallSelected(SoftType.LCSLauncher);
+        if (CSInstall && SelectedCSVersion != null && !SelectedCSVersion.IsInstalled)
+            await InstallSelected(SoftType.ControlService);
+        if (LauncherInstall && SelectedLauncherVersion != null && !SelectedLauncherVersion.IsInstalled)
+            await InstallSelected(SoftType.LCSLauncher);
 
     }
 

@@ -41,11 +41,11 @@ namespace InstallerUI.XamlResources.Pages
         {
             App.Current.Dispatcher.Invoke(() =>
             {
-                _main.Installer.AgentPort = int.Parse(AgPort.Text);
-                _main.Installer.CSPort = int.Parse(CSPort.Text);
-                _main.Installer.CSWebSocketPort = int.Parse(CSWSPort.Text);
+                if (int.TryParse(AgPort.Text, out int agentPort)) _main.Installer.AgentPort = agentPort;
+                if (int.TryParse(CSPort.Text, out int csPort)) _main.Installer.CSPort = csPort;
+                if (int.TryParse(CSWSPort.Text, out int csWebSocketPort)) _main.Installer.CSWebSocketPort = csWebSocketPort;
                 _main.Installer.DownloadPath = DownPath.Text;
-                _main.Updater.DownloadTimeout = int.Parse(DownTimeout.Text);
+                if (int.TryParse(DownTimeout.Text, out int downloadTimeout)) _main.Updater.DownloadTimeout = downloadTimeout;
 
                 _main.Installer.Address = Address.Text;
                 _main.Installer.ConnectionProtocol = Protocol.Text;

@@ -46,7 +46,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
         private void SetupVersions()
         {
             _main.SelectedCSVersion = LCSVersions.SelectedItem as DownloadInfo;
-            _main.SelectedAgentVersion = new DownloadInfo
+            _main.SelectedAgentVersion = _main.SelectedCSVersion == null ? null : new DownloadInfo
             {
                 SoftName = "Agent",
                 IsInstalled = _main.SelectedCSVersion.IsInstalled,

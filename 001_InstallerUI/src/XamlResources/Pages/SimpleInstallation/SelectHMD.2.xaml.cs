@@ -47,7 +47,11 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
         private void InitComboBoxes()
         {
             var list = _main.Installer.GetPresetList().Where(p => p.Key.ForGamePC);
-            PresetsBox.ItemsSource = list;
+            if (PresetsBox.ItemsSource == null)
+            {
+                PresetsBox.ItemsSource = list;
+                PresetsBox.SelectedIndex = 0;
+            }
 
             var selectedKeyValuePair = (System.Collections.Generic.KeyValuePair<TalmetiaInstaller.Interfaces.ISoftwarePreset, string>)PresetsBox.SelectedItem;
             var Softlist = this.GetCompatibleSoftList(selectedKeyValuePair);
