@@ -9,8 +9,6 @@ namespace InstallerUI.XamlResources.Windows
     /// </summary>
     public partial class WelcomePage : Page
     {
-        private MainWindow mainWindow => _main;
-
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             _ = new InstallerUI.MainWindow();
@@ -18,12 +16,12 @@ namespace InstallerUI.XamlResources.Windows
 
         private void StartButton_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(LCSSettings));
+            _main.GoToPage(typeof(LCSSettings));
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.Close();
+            _main.Close();
         }
     }
 }

@@ -8,11 +8,9 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class InstallationPage : Page
     {
-        private MainWindow mainWindow => _main;
-
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.Close();
+            _main.Close();
         }
     }
 }

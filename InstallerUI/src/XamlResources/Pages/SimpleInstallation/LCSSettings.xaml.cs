@@ -11,16 +11,14 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class LCSSettings : Page
     {
-        private MainWindow mainWindow => _main;
-
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(WelcomePage));
+            _main.GoToPage(typeof(WelcomePage));
         }
 
         private void NextBtn_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(ServerOptionsPage));
+            _main.GoToPage(typeof(ServerOptionsPage));
         }
     }
 }

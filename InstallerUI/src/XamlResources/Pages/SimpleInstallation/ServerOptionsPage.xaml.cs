@@ -8,18 +8,16 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class ServerOptionsPage : Page
     {
-        private MainWindow mainWindow => _main;
-
         private void YesButton_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.IsServerPC = true;
-            mainWindow.GoToPage(typeof(SoftConfirmation));
+            _main.IsServerPC = true;
+            _main.GoToPage(typeof(SoftConfirmation));
         }
 
         private void ClientButton_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.IsServerPC = false;
-            mainWindow.GoToPage(typeof(SoftConfirmation));
+            _main.IsServerPC = false;
+            _main.GoToPage(typeof(SoftConfirmation));
         }
     }
 }

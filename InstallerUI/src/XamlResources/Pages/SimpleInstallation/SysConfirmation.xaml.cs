@@ -8,16 +8,14 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class SysConfirmation : Page
     {
-        private MainWindow mainWindow => _main;
-
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(LCSSettings));
+            _main.GoToPage(typeof(LCSSettings));
         }
 
         private void NextBtn_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(ToolsConfirmation));
+            _main.GoToPage(typeof(ToolsConfirmation));
         }
     }
 }

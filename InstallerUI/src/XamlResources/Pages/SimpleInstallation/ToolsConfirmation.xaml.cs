@@ -8,16 +8,14 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
     /// </summary>
     public partial class ToolsConfirmation : Page
     {
-        private MainWindow mainWindow => _main;
-
         private void BackBtn_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(SoftConfirmation));
+            _main.GoToPage(typeof(SoftConfirmation));
         }
 
         private void NextBtn_Click(object sender, RoutedEventArgs e)
         {
-            mainWindow.GoToPage(typeof(InstallationPage));
+            _main.GoToPage(typeof(InstallationPage));
         }
     }
 }
