@@ -304,7 +304,7 @@ namespace InstallerUI
 
         private void DownloadLCS()
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate
+            Application.Current.Dispatcher.Invoke(delegate
             {
 
                 var ag = (AgentVersions.SelectedItem as DownloadInfo);
@@ -337,7 +337,7 @@ namespace InstallerUI
 
         private void ReloadDownloads(int agindex, int csindex, int lcsindex)
         {
-            Application.Current.Dispatcher.Invoke((Action)delegate
+            Application.Current.Dispatcher.Invoke(delegate
             {
                 AgentVersions.ItemsSource = Updater.GetAgentsVersions().OrderByDescending(v => new Version(Path.GetFileNameWithoutExtension(v.Version)));
                 CSVersions.ItemsSource = Updater.GetCSVersions().OrderByDescending(v => new Version(Path.GetFileNameWithoutExtension(v.Version)));

@@ -86,7 +86,7 @@ public partial class MainWindow : Window
 
     public MainWindow()
     {
-        SerilogSetup.ConfigureLogger((Microsoft.AspNetCore.Builder.WebApplicationBuilder)null, InstallerUI.MainWindow.BuildLogRoot());
+        SerilogSetup.ConfigureLogger(null, BuildLogRoot());
         Installer = new();
         Updater = new();
 

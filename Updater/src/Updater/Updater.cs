@@ -127,7 +127,6 @@ namespace Updater
                 var response = client.GetAsync(url).Result;
                 if (response.IsSuccessStatusCode)
                 {
-                    List<string> parameters = new List<string>();
                     String responseString = response.Content.ReadAsStringAsync().Result;
                     return GetFilenames(responseString);
                 }
@@ -418,8 +417,7 @@ namespace Updater
             string path = GetLatestVersionPath(PathToInstallCS);
             if (path == null || path == string.Empty) return false;
 
-            bool wasSet = SetServerAgentAddres(path, this.ServerAgentAddress);
-            return wasSet;
+            return SetServerAgentAddres(path, this.ServerAgentAddress);
         }
     }
 }

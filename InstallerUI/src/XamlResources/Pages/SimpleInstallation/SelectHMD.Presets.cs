@@ -38,8 +38,6 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
 
         private void PresetsBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var item = (System.Collections.Generic.KeyValuePair<TalmetiaInstaller.Interfaces.ISoftwarePreset, string>)this.PresetsBox.SelectedItem;
-
             this.InitComboBoxes();
         }
 

@@ -53,7 +53,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
                 }
                 var working = _main.Installer.SystemChangesList.FirstOrDefault(s => s.Status == Installer.ExecutionResult.Started);
                 var sysIndex = SystemChangesList.Items.IndexOf(working);
-                Application.Current.Dispatcher.Invoke((Action)delegate
+                Application.Current.Dispatcher.Invoke(delegate
                 {
                     this.SystemChangesList.ItemsSource = systemChangesList;
                     if (sysIndex != -1)

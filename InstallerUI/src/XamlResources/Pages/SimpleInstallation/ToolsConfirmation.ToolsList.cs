@@ -30,7 +30,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
 			this.SoftwareList.ItemsSource = this.GetOtherSoftList();
 		}
 
-		private List<ISoftware> GetOtherSoftList() => this._main.Installer.SoftwareList.Where((Func<ISoftware, bool>)(s => s.SoftwareType == SoftwareType.Tools)).ToList<ISoftware>();
+		private List<ISoftware> GetOtherSoftList() => this._main.Installer.SoftwareList.Where(s => s.SoftwareType == SoftwareType.Tools).ToList();
 
 		private void ButtonBack_Click(object sender, RoutedEventArgs e) => _main.GoToPage(typeof(SysConfirmation));
 
@@ -61,7 +61,7 @@ namespace InstallerUI.XamlResources.Pages.SimpleInstallation
 				}
 				var working = GetOtherSoftList().FirstOrDefault(s => s.Status == Installer.ExecutionResult.Started);
 				var softIndex = SoftwareList.Items.IndexOf(working);
-				Application.Current.Dispatcher.Invoke((Action)delegate
+				Application.Current.Dispatcher.Invoke(delegate
 				{
 					this.SoftwareList.ItemsSource = softwareList;
 					if (softIndex != -1)
