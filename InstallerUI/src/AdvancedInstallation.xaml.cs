@@ -284,11 +284,11 @@ namespace InstallerUI
         {
             if (typeof(TalmetiaInstaller.Interfaces.ISystemCheck).IsAssignableFrom(obj.GetType()))
             {
-                Application.Current.Dispatcher.BeginInvoke(new Action(() => { TabInstallerControl.SelectedIndex = 0; }));
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => { TabInstallerControl.SelectedIndex = _sysTabNumber; }));
             }
             else if (typeof(TalmetiaInstaller.Interfaces.ISoftware).IsAssignableFrom(obj.GetType()))
             {
-                Application.Current.Dispatcher.BeginInvoke(new Action(() => { TabInstallerControl.SelectedIndex = 1; }));
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => { TabInstallerControl.SelectedIndex = _softTabNumber; }));
             }
         }
 
