@@ -189,16 +189,16 @@ namespace Updater
             url += version;
             Log.Information("Downloading " + version);
 
-            var uriImage = new Uri(url);
+            var uri = new Uri(url);
             Log.Information(url);
             var httpClient = new HttpClient();
             httpClient.Timeout = TimeSpan.FromMinutes(DownloadTimeout);
 
             try
             {
-                var imageBytes = httpClient.GetByteArrayAsync(uriImage).GetAwaiter().GetResult();
+                var zipBytes = httpClient.GetByteArrayAsync(uri).GetAwaiter().GetResult();
                 string downPath = Path.Combine(PathToDownload, version);
-                File.WriteAllBytes(downPath, imageBytes);
+                File.WriteAllBytes(downPath, zipBytes);
                 Log.Information("Done");
 
                 if (type == SoftType.Agent)
@@ -221,7 +221,7 @@ namespace Updater
             }
             catch (Exception e)
             {
-                Log.Information(uriImage.ToString());
+                Log.Information(uri.ToString());
                 Log.Information("\nException Caught!");
                 Log.Error(e.Message);
                 return DownloadResult.Error;
@@ -349,8 +349,8 @@ namespace Updater
                 var dirs = Directory.GetDirectories(path);
                 foreach (var directory in dirs)
                 {
-                    Version version1 = new Version(FileVersionInfo.GetVersionInfo(Directory.GetFiles(directory).Where(f => f.Contains(softName + ".exe")).FirstOrDefault()).FileVersion);
-                    if (version1 == inputVersion)
+                    Version installedVersion = new Version(FileVersionInfo.GetVersionInfo(Directory.GetFiles(directory).Where(f => f.Contains(softName + ".exe")).FirstOrDefault()).FileVersion);
+                    if (installedVersion == inputVersion)
                     {
                         return true;
                     }
